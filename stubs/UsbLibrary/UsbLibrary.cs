@@ -62,7 +62,7 @@ namespace UsbLibrary
             if (current == null)
                 return; // Gerät nicht verbunden
 
-            byte[] buffer = new byte[Math.Max(outputReportLength, report.Length)];
+            byte[] buffer = new byte[outputReportLength];
             report.CopyTo(buffer, 0);
             current.Write(buffer);
         }
