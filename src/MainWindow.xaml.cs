@@ -157,9 +157,9 @@ namespace FS20_PCS_PCE_Demo
             {
                 text += " ErrorID: " + args.data[3].ToString("X2");
                 text += " FW-Version: " + args.data[4].ToString("X2");
+                this.Dispatcher.BeginInvoke(new FVersionPCSChangeDelegate(FirmwareVersionChanged), string.Format("{0}.{1}", args.data[4] / 16, args.data[4] % 16));
             }
             Console.WriteLine(text);
-            this.Dispatcher.BeginInvoke(new FVersionPCSChangeDelegate(FirmwareVersionChanged), string.Format("{0}.{1}", args.data[4] / 16, args.data[4] % 16));
         }
        
         private void Fs20pcs_DeviceDisconnected(object sender, EventArgs e)
@@ -228,7 +228,7 @@ namespace FS20_PCS_PCE_Demo
                 }
         }
 
-        private void HandleEvent(string p)
+        private async void HandleEvent(string p)
         {
             if (p == "Kein Ereignis")
                 return;
@@ -246,7 +246,7 @@ namespace FS20_PCS_PCE_Demo
                         if (p == "Rolläden runter wenn Tür zu")
                         {
                             // Wartezeit, falls Tür gerade erst geöffnet wurde
-                            System.Threading.Thread.Sleep(300);
+                            await System.Threading.Tasks.Task.Delay(300);
                             if (doorOpen == false)
                             {
                                 FS20Command command = new FS20Command();
@@ -321,6 +321,8 @@ namespace FS20_PCS_PCE_Demo
         private void ListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             FS20Command con = (FS20Command)((ListView)sender).SelectedItem;
+            if (con == null)
+                return;
             Hauscode = con.HouseCode;
             Adresse = con.Adress;
             Befehl = con.CommandString;
