@@ -29,7 +29,7 @@ namespace FS20_PCS_PCE_Demo
             int b = time;
             int sec = b % 16;
             b = (b - sec) / 16;
-            this.TimeSeconds = Math.Pow(2.0, (double)(b)) * sec * 0.25;
+            this.TimeSeconds = Math.Pow(2.0, b) * sec * 0.25;
         }
 
         public static List<FS20Time> GetPossibleUnicTimes()
