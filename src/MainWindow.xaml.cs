@@ -228,22 +228,22 @@ namespace FS20_PCS_PCE_Demo
                 }
         }
 
-        private async void HandleEvent(string p)
+        private async void HandleEvent(string eventName)
         {
-            if (p == "Kein Ereignis")
+            if (eventName == "Kein Ereignis")
                 return;
             else
-                if (p == "Terassentür auf")
+                if (eventName == "Terassentür auf")
                 {
                     doorOpen = true;
                 }
                 else
-                    if (p == "Terassentür zu")
+                    if (eventName == "Terassentür zu")
                     {
                         doorOpen = false;
                     }
                     else
-                        if (p == "Rolläden runter wenn Tür zu")
+                        if (eventName == "Rolläden runter wenn Tür zu")
                         {
                             // Wartezeit, falls Tür gerade erst geöffnet wurde
                             await System.Threading.Tasks.Task.Delay(300);
@@ -320,16 +320,16 @@ namespace FS20_PCS_PCE_Demo
 
         private void ListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            FS20Command con = (FS20Command)((ListView)sender).SelectedItem;
-            if (con == null)
+            FS20Command command = (FS20Command)((ListView)sender).SelectedItem;
+            if (command == null)
                 return;
-            Hauscode = con.HouseCode;
-            Adresse = con.Adress;
-            Befehl = con.CommandString;
-            if (con.Time != 0x00)
+            Hauscode = command.HouseCode;
+            Adresse = command.Adress;
+            Befehl = command.CommandString;
+            if (command.Time != 0x00)
             {
-                Time = con.Time;
-                TimeString = "Timerzeit (" + con.TimeString + ")";
+                Time = command.Time;
+                TimeString = "Timerzeit (" + command.TimeString + ")";
             }
         }
 
